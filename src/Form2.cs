@@ -349,8 +349,13 @@ namespace BARGAME
 
 		private unsafe void Form2_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			// Stops the worker loop before the town and graph buffer are released.
+			// Stops the worker loop and lets its last round, which may still Invoke on this form,
+			// finish before the town and graph buffer are released.
 			this.stop = 0;
+			while (this.backendthread != null && !this.backendthread.Join(10))
+			{
+				Application.DoEvents();
+			}
 			Town* ptr = this.town;
 			if (ptr != null)
 			{
