@@ -34,6 +34,8 @@ namespace BARGAME
 
 		public Thread backendthread;
 
+		private object worker = new object();
+
 		private System.Windows.Forms.Label label3;
 
 		private System.Windows.Forms.Label label4;
@@ -367,7 +369,9 @@ namespace BARGAME
 		private unsafe void ThreadProcSafe()
 		{
 			// Runs off the UI thread; the round number goes through SetText because the text box
-			// may only be changed on the thread that owns it.
+			// may only be changed on the thread that owns it. A worker started again before the last
+			// one ends waits here for it, so that rounds never run on two threads at once.
+			Monitor.Enter(this.worker);
 			while (this.stop != 0)
 			{
 				this.currentStats = Module1.aqe(this.town);
@@ -423,6 +427,7 @@ namespace BARGAME
 				this.SetText(text);
 				this.turn++;
 			}
+			Monitor.Exit(this.worker);
 		}
 
 		private void SetText(string text)

@@ -91,6 +91,15 @@ namespace BARGAME
 			{
 				Assert.Equal(i.ToString(), shown[i]);
 			}
+			// Pause and Start at once: the rounds still run one at a time, each after its wait.
+			control<HScrollBar>(form, "hScrollBar1").Value = 86;
+			turn = form.turn;
+			Stopwatch watch = Stopwatch.StartNew();
+			control<Button>(form, "button2").PerformClick();
+			control<Button>(form, "button2").PerformClick();
+			control<Button>(form, "button2").PerformClick();
+			pump(() => form.turn >= turn + 10);
+			Assert.True(watch.ElapsedMilliseconds >= 10 * 50);
 			form.Close();
 		}
 
