@@ -24,7 +24,7 @@ namespace BARGAME
 
 		public int selectedindex2;
 
-		public int stop;
+		public int running;
 
 		public unsafe double* ultimategraph;
 
@@ -323,7 +323,7 @@ namespace BARGAME
 			if (this.button2.Text == "Start simulation")
 			{
 				this.button2.Text = "Pause simulation";
-				this.stop = 1;
+				this.running = 1;
 				// The loop recomputes this each round from (91 - value) * 10, so a scroll value of
 				// 81 gives 100 ms.
 				this.sleepytime = (100 - this.hScrollBar1.Value) * 10;
@@ -334,9 +334,9 @@ namespace BARGAME
 				return;
 			}
 			this.button2.Text = "Start simulation";
-			// Clearing stop ends the worker loop after its current round; turn and the graph data
+			// Clearing running ends the worker loop after its current round; turn and the graph data
 			// stay, so starting again carries on from there.
-			this.stop = 0;
+			this.running = 0;
 		}
 
 		private void ComboBox1_SelectedIndexChanged(object sender, EventArgs e)
@@ -353,7 +353,7 @@ namespace BARGAME
 		{
 			// Stops the worker loop and lets its last round, which may still Invoke on this form,
 			// finish before the town and graph buffer are released.
-			this.stop = 0;
+			this.running = 0;
 			while (this.backendthread != null && !this.backendthread.Join(10))
 			{
 				Application.DoEvents();
@@ -372,7 +372,7 @@ namespace BARGAME
 			// may only be changed on the thread that owns it. A worker started again before the last
 			// one ends waits here for it, so that rounds never run on two threads at once.
 			Monitor.Enter(this.worker);
-			while (this.stop != 0)
+			while (this.running != 0)
 			{
 				this.currentStats = Module1.aqe(this.town);
 				byte* stats = (byte*)this.currentStats;
