@@ -361,9 +361,9 @@ namespace BARGAME
 			Town* ptr = this.town;
 			if (ptr != null)
 			{
-				Module1.ale(ptr, 1u);
+				Module1.deletetown(ptr, 1u);
 			}
-			Module1.avj(this.ultimategraph);
+			Module1.deletegraph(this.ultimategraph);
 		}
 
 		private unsafe void ThreadProcSafe()
@@ -374,7 +374,7 @@ namespace BARGAME
 			Monitor.Enter(this.worker);
 			while (this.running != 0)
 			{
-				this.currentStats = Module1.aqe(this.town);
+				this.currentStats = Module1.playround(this.town);
 				byte* stats = (byte*)this.currentStats;
 				int i = 0;
 				int num = this.numbars;

@@ -111,7 +111,7 @@ namespace BARGAME
 		}
 
 		// Plays one round and returns the town's own figures of it.
-		public static pass_graph* aqe(Town* town)
+		public static pass_graph* playround(Town* town)
 		{
 			for (int i = 0; i < town->numpeople; i++)
 			{
@@ -197,7 +197,7 @@ namespace BARGAME
 		}
 
 		// Releases the town's people and, with flag 1, the town's own block, as a deleting destructor.
-		public static void ale(Town* town, uint flags)
+		public static void deletetown(Town* town, uint flags)
 		{
 			Marshal.FreeHGlobal((IntPtr)town->people);
 			if ((flags & 1) != 0)
@@ -206,7 +206,7 @@ namespace BARGAME
 			}
 		}
 
-		public static void avj(double* graph)
+		public static void deletegraph(double* graph)
 		{
 			Marshal.FreeHGlobal((IntPtr)graph);
 		}

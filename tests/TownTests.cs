@@ -10,7 +10,7 @@ namespace BARGAME
 			Town* town = Module1.maketown(3, 100);
 			for (int round = 0; round < 50; round++)
 			{
-				pass_graph* stats = Module1.aqe(town);
+				pass_graph* stats = Module1.playround(town);
 				int won = 0;
 				int winners = 0;
 				for (int b = 0; b < town->numbars; b++)
@@ -41,7 +41,7 @@ namespace BARGAME
 				Assert.Equal(best, stats->bestscore);
 				Assert.True(stats->bestscore >= stats->avgscore);
 			}
-			Module1.ale(town, 1u);
+			Module1.deletetown(town, 1u);
 		}
 
 		// One bar of the given capacity and 10 people: 0-4 expect it as last round (empty) and go,
@@ -67,20 +67,20 @@ namespace BARGAME
 		public void barwinsuptoitscapacityandadviceisscored()
 		{
 			Town* town = onebar(5);
-			pass_graph* stats = Module1.aqe(town);
+			pass_graph* stats = Module1.playround(town);
 			Assert.Equal(1, stats->numwon);
 			Assert.Equal(1, stats->won[0]);
 			Assert.Equal(5, stats->numwinners);
 			Assert.Equal(1, town->people[0].score[0]);
 			// The bar was full, so home was right.
 			Assert.Equal(1, town->people[9].score[0]);
-			Module1.ale(town, 1u);
+			Module1.deletetown(town, 1u);
 			town = onebar(6);
-			stats = Module1.aqe(town);
+			stats = Module1.playround(town);
 			Assert.Equal(5, stats->numwinners);
 			Assert.Equal(1, town->people[0].score[0]);
 			Assert.Equal(-1, town->people[9].score[0]);
-			Module1.ale(town, 1u);
+			Module1.deletetown(town, 1u);
 		}
 
 		[Fact]
@@ -92,7 +92,7 @@ namespace BARGAME
 			{
 				town->history[0] = 0;
 				town->history[Town.maxbars] = 10;
-				stats = Module1.aqe(town);
+				stats = Module1.playround(town);
 				Assert.Equal(0, stats->numwon);
 				Assert.Equal(0, stats->won[0]);
 				Assert.Equal(0, stats->numwinners);
@@ -111,7 +111,7 @@ namespace BARGAME
 				}
 				Assert.Equal(0, town->people[i].losses);
 			}
-			Module1.ale(town, 1u);
+			Module1.deletetown(town, 1u);
 		}
 	}
 }
