@@ -375,14 +375,13 @@ namespace BARGAME
 			while (this.running != 0)
 			{
 				this.currentStats = Module1.playround(this.town);
-				byte* stats = (byte*)this.currentStats;
 				int i = 0;
 				int num = this.numbars;
 				while (i < num)
 				{
 					// Slots 500 and up hold one running total per bar; they are never shifted, so
 					// wins per bar keep adding up for the whole run.
-					this.ultimategraph[i + 500] += stats[28 + i];
+					this.ultimategraph[i + 500] += this.currentStats->won[i];
 					i++;
 				}
 				// The first 100 turns fill five series of 100 slots each: 0 winning bars, 100
@@ -391,13 +390,11 @@ namespace BARGAME
 				int num2 = 100;
 				if (i2 < num2)
 				{
-					// Offsets 0, 4 and 24 are read as ints and 8 and 16 as doubles; per-bar counts
-					// are single bytes from offset 28.
-					this.ultimategraph[this.turn] = *(int*)stats;
-					this.ultimategraph[this.turn + 100] = *(int*)(stats + 4);
-					this.ultimategraph[this.turn + 200] = *(double*)(stats + 8);
-					this.ultimategraph[this.turn + 300] = *(double*)(stats + 16);
-					this.ultimategraph[this.turn + 400] = *(int*)(stats + 24);
+					this.ultimategraph[this.turn] = this.currentStats->numwon;
+					this.ultimategraph[this.turn + 100] = this.currentStats->numwinners;
+					this.ultimategraph[this.turn + 200] = this.currentStats->avgscore;
+					this.ultimategraph[this.turn + 300] = this.currentStats->bestscore;
+					this.ultimategraph[this.turn + 400] = this.currentStats->numdeaths;
 				}
 				else
 				{
@@ -414,11 +411,11 @@ namespace BARGAME
 						this.ultimategraph[j + 400] = this.ultimategraph[j + 401];
 						j++;
 					}
-					this.ultimategraph[99] = *(int*)stats;
-					this.ultimategraph[199] = *(int*)(stats + 4);
-					this.ultimategraph[299] = *(double*)(stats + 8);
-					this.ultimategraph[399] = *(double*)(stats + 16);
-					this.ultimategraph[499] = *(int*)(stats + 24);
+					this.ultimategraph[99] = this.currentStats->numwon;
+					this.ultimategraph[199] = this.currentStats->numwinners;
+					this.ultimategraph[299] = this.currentStats->avgscore;
+					this.ultimategraph[399] = this.currentStats->bestscore;
+					this.ultimategraph[499] = this.currentStats->numdeaths;
 				}
 				this.runner(this.ultimategraph);
 				this.sleepytime = (91 - this.hScrollBar1.Value) * 10;

@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace BARGAME
 {
-	// One round's figures, as Form2.ThreadProcSafe reads them by offset: 0, 4, 8, 16, 24, 28.
+	// One round's figures, as Form2.ThreadProcSafe reads them.
 	[StructLayout(LayoutKind.Sequential)]
 	public unsafe struct pass_graph
 	{
