@@ -358,10 +358,9 @@ namespace BARGAME
 			{
 				Application.DoEvents();
 			}
-			Town* ptr = this.town;
-			if (ptr != null)
+			if (this.town != null)
 			{
-				Module1.deletetown(ptr, 1u);
+				Module1.deletetown(this.town, 1u);
 			}
 			Module1.deletegraph(this.ultimategraph);
 		}
@@ -376,8 +375,7 @@ namespace BARGAME
 			{
 				this.currentStats = Module1.playround(this.town);
 				int i = 0;
-				int num = this.numbars;
-				while (i < num)
+				while (i < this.numbars)
 				{
 					// Slots 500 and up hold one running total per bar; they are never shifted, so
 					// wins per bar keep adding up for the whole run.
@@ -386,9 +384,7 @@ namespace BARGAME
 				}
 				// The first 100 turns fill five series of 100 slots each: 0 winning bars, 100
 				// winners, 200 average score, 300 best score, 400 deaths.
-				int i2 = this.turn;
-				int num2 = 100;
-				if (i2 < num2)
+				if (this.turn < 100)
 				{
 					this.ultimategraph[this.turn] = this.currentStats->numwon;
 					this.ultimategraph[this.turn + 100] = this.currentStats->numwinners;
@@ -401,8 +397,7 @@ namespace BARGAME
 					// After turn 100 each series scrolls left one slot and the newest value goes
 					// in its last slot, so the graphs always show the latest 100 rounds.
 					int j = 0;
-					int num3 = 99;
-					while (j < num3)
+					while (j < 99)
 					{
 						this.ultimategraph[j] = this.ultimategraph[j + 1];
 						this.ultimategraph[j + 100] = this.ultimategraph[j + 101];
@@ -420,8 +415,7 @@ namespace BARGAME
 				this.runner(this.ultimategraph);
 				this.sleepytime = (91 - this.hScrollBar1.Value) * 10;
 				Module1.Sleep((uint)this.sleepytime);
-				string text = Convert.ToString(this.turn);
-				this.SetText(text);
+				this.SetText(Convert.ToString(this.turn));
 				this.turn++;
 			}
 			Monitor.Exit(this.worker);
@@ -431,7 +425,6 @@ namespace BARGAME
 		{
 			object[] array = null;
 			Form2.SetTextDelegate setTextDelegate = null;
-			array = null;
 			// Off the UI thread this re-enters itself through Invoke, which blocks until the text
 			// is set.
 			if (this.textBox1.InvokeRequired)
