@@ -414,7 +414,7 @@ namespace BARGAME
 				}
 				this.runner(this.ultimategraph);
 				this.sleepytime = (91 - this.hScrollBar1.Value) * 10;
-				Module1.Sleep((uint)this.sleepytime);
+				Thread.Sleep(this.sleepytime);
 				this.SetText(Convert.ToString(this.turn));
 				this.turn++;
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace BARGAME
 {
@@ -48,11 +47,6 @@ namespace BARGAME
 	public static unsafe class Module1
 	{
 		private static Random random = new Random();
-
-		public static void Sleep(uint ms)
-		{
-			Thread.Sleep((int)ms);
-		}
 
 		// A town of at most Town.maxbars bars; each bar holds 60% of the people split evenly.
 		public static Town* maketown(int numbars, int numpeople)
