@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 namespace BARGAME
 {
 	// One round's figures, as Form2.ThreadProcSafe reads them.
-	[StructLayout(LayoutKind.Sequential)]
 	public unsafe struct pass_graph
 	{
 		public int numwon;
